@@ -77,7 +77,7 @@ public class ConnectMenu : Photon.MonoBehaviour
 	{
         EncryptedPlayerPrefs.keys = new string[]
                     {
-            "KEY_PLACEHOLDER_1", "KEY_PLACEHOLDER_2", "KEY_PLACEHOLDER_3", "KEY_PLACEHOLDER_4", "KEY_PLACEHOLDER_5",
+            "PREFS_KEY_PLACEHOLDER_0", "PREFS_KEY_PLACEHOLDER_1", "PREFS_KEY_PLACEHOLDER_2", "PREFS_KEY_PLACEHOLDER_3", "PREFS_KEY_PLACEHOLDER_4",
                     };
         if (!EncryptedPlayerPrefs.HasKey("rating"))
             EncryptedPlayerPrefs.SetInt("rating", 1500);
@@ -411,9 +411,9 @@ public class ConnectMenu : Photon.MonoBehaviour
                         roomCapacity.text = availableRooms[i].playerCount.ToString() + " / " + availableRooms[i].maxPlayers.ToString();
 
                         lastRoomText = room.GetComponentsInChildren<UILabel>()[4];
-                        // The parent's name carries the running index, not the index into
-                        // availableRooms, because the rooms are reordered above.
-                        lastRoomText.transform.parent.name = sira.ToString();
+                        // The parent's name carries the index into availableRooms, which
+                        // act_JoinRoom takes, because the rows are reordered above.
+                        lastRoomText.transform.parent.name = i.ToString();
 
                         room.transform.localScale = new Vector3(1, 1, 1);
                         room.transform.localPosition = new Vector3(0f, positiony, 0f);
@@ -427,6 +427,14 @@ public class ConnectMenu : Photon.MonoBehaviour
         
     }
     /*---------------------------------------------------------------------------------------------------*/
+
+	void OnGUI()
+	{
+		if (currentWindow == CurrentWindow.Profile)
+			GUI.Window(0, new Rect(Screen.width / 2 - 150, Screen.height / 2 - 100, 300, 200), ProfileWindow, string.Empty);
+		if (currentWindow == CurrentWindow.PlayNow)
+			GUI.Window(1, new Rect(Screen.width / 2 - browseWindowSize.x / 2, Screen.height / 2 - browseWindowSize.y / 2, browseWindowSize.x, browseWindowSize.y), BrowseRoomsWindow, string.Empty);
+	}
 	
 	void ProfileWindow(int windowID)
 	{
