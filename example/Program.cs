@@ -34,9 +34,10 @@ public static class Scenes
         menu.roomControllerPrefab.AddComponent<RoomController>();
         menu.buySpotPrefab = Prefab("BuySpot");
         menu.buySpotPrefab.AddComponent<AmmoSpot>();
-        menu.roomItemPrefab = Prefab("RoomItem", "lbl_Name", "lbl_Map", "lbl_Mode", "lbl_Capacity", "btn_Join");
-        menu.roomItemPrefab.transform.Find("btn_Join").gameObject.AddComponent<UIButton>();
-        Label(menu.roomItemPrefab.transform.Find("btn_Join"), "lbl_Join").text = "JOIN";
+        menu.roomItemPrefab = Prefab("RoomItem", "lbl_Name", "lbl_Map", "lbl_Mode", "lbl_Capacity");
+        Transform join = Point(menu.roomItemPrefab.transform, "btn_Join", 0, 0, 0);
+        join.gameObject.AddComponent<UIButton>();
+        Label(join, "lbl_Join").text = "JOIN";
         Wire(menu, "menuScreen menuCreateScreen menuErrorTextScreen btn_JoinServer btn_NoInternet btn_RestartApp",
             "mainScreen: btn_JoinServer btn_NoInternet lbl_PlayerName lbl_Rating lbl_Ranking lbl_Kills lbl_Deaths lbl_OnlinePlayers lbl_TotalRooms lbl_TotalPlayersRoom lbl_ServerMessage;" +
             "menuScreen: menuLobbyScreen menuCreateScreen; menuLobbyScreen: roomItemScroll; roomItemScroll: roomItemGrid;" +

@@ -1,8 +1,9 @@
 // Stand-in for Photon Unity Networking (PUN classic), the client side: only the members the game
 // calls. It talks over TCP to the stand-in server in stubs/PhotonServer, at the address and port
 // of PhotonServerSettings (this machine; PHOTON_PORT sets the port). Requests wait for the
-// server's answer; callbacks and news from the server are handed to every live behaviour by name
-// at the start of a frame, and are held back while isMessageQueueRunning is false.
+// server's answer; changes of the connection state, callbacks and news from the server are handed
+// on at the start of a frame, callbacks by name to every live behaviour, and are held back while
+// isMessageQueueRunning is false.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -116,7 +117,7 @@ public static class PhotonNetwork
     {
         try
         {
-            TcpClient c = new TcpClient(PhotonServerSettings.ServerAddress, PhotonServerSettings.ServerPort);
+            TcpClient c = new TcpClient(PhotonServerSettings.ServerAddress, PhotonServerSettings.ServerPort) { NoDelay = true };
             NetworkStream stream = c.GetStream();
             stream.WriteByte(0xF3);
             client = c;
@@ -124,9 +125,13 @@ public static class PhotonNetwork
             replies = new BlockingCollection<object[]>();
             BinaryReader reader = new BinaryReader(stream);
             new Thread(() => Receive(c, reader, replies)) { IsBackground = true }.Start();
-            state = ConnectionState.Connected;
+            state = ConnectionState.Connecting;
             player.ID = (int)Request("hello")[1];
-            Callback("OnJoinedLobby");
+            incoming.Enqueue(() =>
+            {
+                state = ConnectionState.Connected;
+                Engine.Broadcast("OnJoinedLobby");
+            });
             return true;
         }
         catch (Exception)
@@ -191,13 +196,17 @@ public static class PhotonNetwork
 
     static object[] Lobby() => connected ? Request("lobby") : new object[] { "reply", 0, 0, 0, new object[0] };
 
+    /// <summary>Closes the connection; what it had not handed on yet is dropped.</summary>
     public static void Disconnect()
     {
         TcpClient c = client;
         client = null;
         room = null;
-        state = ConnectionState.Disconnected;
-        c?.Close();
+        incoming.Clear();
+        if (c == null) return;
+        state = ConnectionState.Disconnecting;
+        c.Close();
+        incoming.Enqueue(() => state = ConnectionState.Disconnected);
     }
 
     /// <summary>A measured round trip to the server, in milliseconds.</summary>

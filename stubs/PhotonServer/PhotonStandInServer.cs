@@ -75,6 +75,7 @@ public class PhotonStandInServer
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
+                client.NoDelay = true;
                 lock (this) clients.Add(client);
                 new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
