@@ -137,7 +137,6 @@ public class MenuTests : GameTest
         Start();
         Assert.Equal(ServerHolds(s => s.rooms.Count).ToString(), Text("lbl_TotalRooms"));
         Assert.Equal(ServerHolds(s => s.rooms.Values.Sum(r => r.players.Count)).ToString(), Text("lbl_TotalPlayersRoom"));
-        server.rooms.Remove("Busy");
     }
 
     [Theory] // J7: the menu ad follows the stored flag
@@ -165,7 +164,6 @@ public class MenuTests : GameTest
         Start();
         Menu.act_Refreshing();
         Engine.Run(1);
-        server.rooms.Clear();
         Assert.Equal(new[] { "Crowded|Forest|FFA|3 / 8|JOIN", "Lonely|Forest|FFA|1 / 8|JOIN" }, Rows("roomItemGrid"));
         string crowdedButton = Find("roomItemGrid").transform.Cast<Transform>().First().GetComponentInChildren<UIButton>().name;
         Assert.Equal("1", crowdedButton);
@@ -227,7 +225,6 @@ public class MenuTests : GameTest
         Engine.Run(1);
         Menu.act_JoinRoom(0);
         Engine.Run(1);
-        server.rooms.Remove("Full");
         Assert.Equal("Unable to create / join new room, please try again", GameSettings.errorText);
         Assert.True(Find("menuScreen").activeSelf);
         Assert.False(Find("menuErrorTextScreen").activeSelf);
@@ -242,7 +239,6 @@ public class MenuTests : GameTest
         Engine.Run(15);
         Assert.Equal("Connecting, please wait...", Text("lbl_Error"));
         Assert.True(Find("btn_RestartApp").activeSelf);
-        server.rooms.Clear();
 
         PhotonNetwork.isMessageQueueRunning = true;
         PhotonNetwork.PhotonServerSettings.ServerPort = ClosedPort();
@@ -260,7 +256,6 @@ public class MenuTests : GameTest
         Start();
         Menu.act_JoinServer(0);
         Engine.Run(1);
-        server.rooms.Clear();
         Assert.False(GUI.controls.Single(c => c.text == "Connect").enabled);
         ClickGui("Listed");
         Engine.Frame();
@@ -303,7 +298,6 @@ public class MenuTests : GameTest
         Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=com.example.chaosstrike2", log.ToString());
         Assert.Contains("OpenURL https://www.facebook.com/groups/1000000000000000/", log.ToString());
         CreateRoom("Oasis", "FFA");
-        server.rooms.Clear();
         RoomController rc = Object.FindObjectOfType<RoomController>();
         Assert.Equal(Find("WelcomeCamera").transform.position, rc.transform.position);
         AmmoSpot[] spots = Engine.roots.Select(r => r.GetComponent<AmmoSpot>()).Where(s => s).ToArray();
