@@ -49,6 +49,7 @@ public class RoomController : Photon.MonoBehaviour
         bm.rc = this;
         FindObjectOfType<RoomNGUI_Controller>().rc = this;
 
+        // The scoreboard reads Kills, Deaths and Ping; Team 0 lists no one until a team is chosen.
         Hashtable properties = new Hashtable();
         properties["Team"] = 0;
         properties["Kills"] = 0;
