@@ -662,6 +662,8 @@ public class ConnectMenu : Photon.MonoBehaviour
 	IEnumerator JoinCreateRoom(string newRoomName, string newMapName, int newMaxPlayers, string newGameMode, float roundDuration, int newKillLimit)
 	{
 		loadingMap = true;
+		// An error left from an earlier attempt would show the menu instead of the connecting screen.
+		GameSettings.errorText = string.Empty;
 		
 		print("Begin joining/creating new room");
 		// Join and create share the connect loop. This coroutine can be started while

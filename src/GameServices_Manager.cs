@@ -21,6 +21,7 @@ public class GameServices_Manager : MonoBehaviour
 		SA_Singleton<UM_GameServiceManager>.Instance.ShowLeaderBoardsUI();
 		// The rating is submitted both on connect and every time the leaderboards are opened. The
 		// leaderboard id must match the one configured on the platform.
+		UM_GameServiceManager.ActionScoreSubmitted -= new Action<UM_LeaderboardResult>(HandleActionScoreSubmitted);
 		UM_GameServiceManager.ActionScoreSubmitted += new Action<UM_LeaderboardResult>(HandleActionScoreSubmitted);
 		SA_Singleton<UM_GameServiceManager>.Instance.SubmitScore("Top Soldiers", (long)this.cMenu.rating);
 	}
@@ -28,6 +29,7 @@ public class GameServices_Manager : MonoBehaviour
 	private void OnPlayerConnected()
 	{
 		this.lbl_GameCenterInfo.text = "Connected";
+		UM_GameServiceManager.ActionScoreSubmitted -= new Action<UM_LeaderboardResult>(HandleActionScoreSubmitted);
 		UM_GameServiceManager.ActionScoreSubmitted += new Action<UM_LeaderboardResult>(HandleActionScoreSubmitted);
 		SA_Singleton<UM_GameServiceManager>.Instance.SubmitScore("Top Soldiers", (long)this.cMenu.rating);
 	}

@@ -93,9 +93,13 @@ public class VersionControl : MonoBehaviour
         WWW www = new WWW("http://game-config.example//chaosstrike/versionAndroid.txt");
         yield return www;
 
-        // An exact string match is required; any other reply, even with trailing whitespace, shows
-        // the update prompt instead of loading the menu.
-        if (www.text == "v2.0")
+        // A failed request shows the no-connection text. Otherwise an exact string match is
+        // required; any other reply, even with trailing whitespace, shows the update prompt.
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            lbl_ConnectionText.text = "No Internet Connection";
+        }
+        else if (www.text == "v2.0")
         {
             lbl_ConnectionText.text = "Loading...";
             Application.LoadLevel("_MaintMenu");

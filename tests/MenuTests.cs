@@ -233,7 +233,6 @@ public class MenuTests : GameTest
         Engine.Broadcast("OnPhotonCreateGameFailed");
         Assert.Equal("Unable to create / join new room, please try again", GameSettings.errorText);
 
-        GameSettings.errorText = string.Empty;
         PhotonNetwork.isMessageQueueRunning = false;
         CreateRoom("Silent", "TDM");
         Engine.Run(15);
