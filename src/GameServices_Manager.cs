@@ -16,6 +16,13 @@ public class GameServices_Manager : MonoBehaviour
 		UM_GameServiceManager.OnPlayerDisconnected += new Action(OnPlayerDisconnected);
 	}
 
+	private void OnDestroy()
+	{
+		UM_GameServiceManager.OnPlayerConnected -= new Action(OnPlayerConnected);
+		UM_GameServiceManager.OnPlayerDisconnected -= new Action(OnPlayerDisconnected);
+		UM_GameServiceManager.ActionScoreSubmitted -= new Action<UM_LeaderboardResult>(HandleActionScoreSubmitted);
+	}
+
 	public void act_ShowLeaderBoards()
 	{
 		SA_Singleton<UM_GameServiceManager>.Instance.ShowLeaderBoardsUI();

@@ -30,6 +30,7 @@ namespace UnityEngine
         {
             if (o is GameObject go)
             {
+                foreach (MonoBehaviour b in go.Tree().SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray()) Engine.Call(b, "OnDestroy");
                 go.transform.parent = null;
                 Engine.roots.Remove(go);
                 foreach (GameObject g in go.Tree()) { g.destroyed = true; g.components.ForEach(c => c.destroyed = true); }
