@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -12,15 +11,15 @@ public class GameServices_Manager : MonoBehaviour
 	private void Start()
 	{
 		SA_Singleton<UM_GameServiceManager>.Instance.Connect();
-		UM_GameServiceManager.OnPlayerConnected += new Action(OnPlayerConnected);
-		UM_GameServiceManager.OnPlayerDisconnected += new Action(OnPlayerDisconnected);
+		UM_GameServiceManager.OnPlayerConnected += OnPlayerConnected;
+		UM_GameServiceManager.OnPlayerDisconnected += OnPlayerDisconnected;
 	}
 
 	private void OnDestroy()
 	{
-		UM_GameServiceManager.OnPlayerConnected -= new Action(OnPlayerConnected);
-		UM_GameServiceManager.OnPlayerDisconnected -= new Action(OnPlayerDisconnected);
-		UM_GameServiceManager.ActionScoreSubmitted -= new Action<UM_LeaderboardResult>(HandleActionScoreSubmitted);
+		UM_GameServiceManager.OnPlayerConnected -= OnPlayerConnected;
+		UM_GameServiceManager.OnPlayerDisconnected -= OnPlayerDisconnected;
+		UM_GameServiceManager.ActionScoreSubmitted -= HandleActionScoreSubmitted;
 	}
 
 	public void act_ShowLeaderBoards()
@@ -28,17 +27,17 @@ public class GameServices_Manager : MonoBehaviour
 		SA_Singleton<UM_GameServiceManager>.Instance.ShowLeaderBoardsUI();
 		// The rating is submitted both on connect and every time the leaderboards are opened. The
 		// leaderboard id must match the one configured on the platform.
-		UM_GameServiceManager.ActionScoreSubmitted -= new Action<UM_LeaderboardResult>(HandleActionScoreSubmitted);
-		UM_GameServiceManager.ActionScoreSubmitted += new Action<UM_LeaderboardResult>(HandleActionScoreSubmitted);
-		SA_Singleton<UM_GameServiceManager>.Instance.SubmitScore("Top Soldiers", (long)this.cMenu.rating);
+		UM_GameServiceManager.ActionScoreSubmitted -= HandleActionScoreSubmitted;
+		UM_GameServiceManager.ActionScoreSubmitted += HandleActionScoreSubmitted;
+		SA_Singleton<UM_GameServiceManager>.Instance.SubmitScore("Top Soldiers", this.cMenu.rating);
 	}
 
 	private void OnPlayerConnected()
 	{
 		this.lbl_GameCenterInfo.text = "Connected";
-		UM_GameServiceManager.ActionScoreSubmitted -= new Action<UM_LeaderboardResult>(HandleActionScoreSubmitted);
-		UM_GameServiceManager.ActionScoreSubmitted += new Action<UM_LeaderboardResult>(HandleActionScoreSubmitted);
-		SA_Singleton<UM_GameServiceManager>.Instance.SubmitScore("Top Soldiers", (long)this.cMenu.rating);
+		UM_GameServiceManager.ActionScoreSubmitted -= HandleActionScoreSubmitted;
+		UM_GameServiceManager.ActionScoreSubmitted += HandleActionScoreSubmitted;
+		SA_Singleton<UM_GameServiceManager>.Instance.SubmitScore("Top Soldiers", this.cMenu.rating);
 	}
 
 	private void OnPlayerDisconnected()
