@@ -390,27 +390,21 @@ public class ConnectMenu : Photon.MonoBehaviour
                         room.GetComponent<UIRect>().rightAnchor.absolute = 0;
                         room.name = "_ValueJoinroomPrefab" + sira;
 
-                        UILabel roomName = GetComponentInChildren<UILabel>();
-                        UILabel roomMap = GetComponentInChildren<UILabel>();
-                        UILabel roomType = GetComponentInChildren<UILabel>();
-                        UILabel roomCapacity = GetComponentInChildren<UILabel>();
-                        UILabel lastRoomText = GetComponentInChildren<UILabel>();
-
                         // The prefab's label order decides the fields: name, map, mode, capacity,
                         // and then the label whose parent is renamed to the list index.
-                        roomName = room.GetComponentsInChildren<UILabel>()[0];
+                        UILabel roomName = room.GetComponentsInChildren<UILabel>()[0];
                         roomName.text = availableRooms[i].name;
 
-                        roomMap = room.GetComponentsInChildren<UILabel>()[1];
+                        UILabel roomMap = room.GetComponentsInChildren<UILabel>()[1];
                         roomMap.text = (string)availableRooms[i].customProperties["MapName"];
 
-                        roomType = room.GetComponentsInChildren<UILabel>()[2];
+                        UILabel roomType = room.GetComponentsInChildren<UILabel>()[2];
                         roomType.text = (string)availableRooms[i].customProperties["GameMode"];
 
-                        roomCapacity = room.GetComponentsInChildren<UILabel>()[3];
+                        UILabel roomCapacity = room.GetComponentsInChildren<UILabel>()[3];
                         roomCapacity.text = availableRooms[i].playerCount.ToString() + " / " + availableRooms[i].maxPlayers.ToString();
 
-                        lastRoomText = room.GetComponentsInChildren<UILabel>()[4];
+                        UILabel lastRoomText = room.GetComponentsInChildren<UILabel>()[4];
                         // The parent's name carries the index into availableRooms, which
                         // act_JoinRoom takes, because the rows are reordered above.
                         lastRoomText.transform.parent.name = i.ToString();

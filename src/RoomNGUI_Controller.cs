@@ -526,24 +526,19 @@ public class RoomNGUI_Controller : MonoBehaviour
 
                 go.name = "_PlayerPrefab" + sira;
 
-                UILabel lblPName = GetComponentInChildren<UILabel>();
-                UILabel lblKill = GetComponentInChildren<UILabel>();
-                UILabel lblDeath = GetComponentInChildren<UILabel>();
-                UILabel lblPing = GetComponentInChildren<UILabel>();
-
                 // The row prefab's UILabels must be ordered name, kills, deaths, ping.
-                lblPName = go.GetComponentsInChildren<UILabel>()[0];
+                UILabel lblPName = go.GetComponentsInChildren<UILabel>()[0];
                 lblPName.text = teamTmp[i].name;
 
-                lblKill = go.GetComponentsInChildren<UILabel>()[1];
+                UILabel lblKill = go.GetComponentsInChildren<UILabel>()[1];
                 // Every player needs "Kills", "Deaths" and "Ping" custom properties; a missing key
                 // gives null and ToString throws.
                 lblKill.text = teamTmp[i].customProperties["Kills"].ToString();
 
-                lblDeath = go.GetComponentsInChildren<UILabel>()[2];
+                UILabel lblDeath = go.GetComponentsInChildren<UILabel>()[2];
                 lblDeath.text = teamTmp[i].customProperties["Deaths"].ToString();
 
-                lblPing = go.GetComponentsInChildren<UILabel>()[3];
+                UILabel lblPing = go.GetComponentsInChildren<UILabel>()[3];
                 lblPing.text = teamTmp[i].customProperties["Ping"].ToString();
 
                 go.transform.localScale = new Vector3(1, 1, 1);
@@ -572,9 +567,7 @@ public class RoomNGUI_Controller : MonoBehaviour
 
             reportTmp.name = "_ReportPrefab" + sira;
 
-            UILabel lblReport = GetComponentInChildren<UILabel>();
-
-            lblReport = reportTmp.GetComponentsInChildren<UILabel>()[0];
+            UILabel lblReport = reportTmp.GetComponentsInChildren<UILabel>()[0];
             lblReport.text = rc.actionReports[i].leftText + " " + rc.actionReports[i].middleText + " " + rc.actionReports[i].rightText;
 
             reportTmp.transform.localScale = new Vector3(1, 1, 1);
