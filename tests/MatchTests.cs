@@ -16,7 +16,7 @@ public class MatchTests : GameTest
         Engine.Frame();
     }
 
-    [Theory] // J16
+    [Theory]
     [InlineData("TDM")]
     [InlineData("FFA")]
     public void MatchSetUpFollowsTheMode(string mode)
@@ -32,7 +32,7 @@ public class MatchTests : GameTest
         Assert.True(Find("pauseScreen").activeSelf);
     }
 
-    [Fact] // J17, J18: the HUD through a team choice, respawn and purchase time
+    [Fact] // the HUD through a team choice, respawn and purchase time
     public void HudFollowsTheMatch()
     {
         EnterMatch("TDM");
@@ -59,7 +59,7 @@ public class MatchTests : GameTest
         Assert.Equal(new[] { "Viper killed Ghost" }, Rows("report_grid"));
     }
 
-    [Fact] // J19: both games listed in their teams
+    [Fact] // both games listed in their teams
     public void ScoreboardListsPlayersOfBothGames()
     {
         SecondGame("wait 2\ncall ConnectMenu.act_JoinServer 0\ncall ConnectMenu.act_CreateRoom\ncall ConnectMenu.act_CreateGameMode TDM\ninput lbl_RoomName Duel\ncall ConnectMenu.act_CreateBattle\nwait 2\ncall RoomNGUI_Controller.act_DeltaJoin\nwait 1");
@@ -78,7 +78,7 @@ public class MatchTests : GameTest
         Assert.False(Find("gamePlayScreen").activeSelf);
     }
 
-    [Fact] // J20
+    [Fact]
     public void ScreensAndArmoryTabsSwitch()
     {
         EnterMatch("FFA");
@@ -98,7 +98,7 @@ public class MatchTests : GameTest
         Assert.Equal(new[] { false, true, true }, new[] { "pauseScreen", "gamePlayScreen", "joystick" }.Select(n => Find(n).activeSelf));
     }
 
-    [Fact] // J21: bought with enough money, refused without
+    [Fact] // bought with enough money, refused without
     public void BuyingAWeaponTakesItsPrice()
     {
         EnterMatch("FFA");
@@ -123,7 +123,7 @@ public class MatchTests : GameTest
         Assert.Equal("0 / 0", Text("lbl_Ammo"));
     }
 
-    [Fact] // J22: an asked-for leave shows no error, a lost connection does
+    [Fact] // an asked-for leave shows no error, a lost connection does
     public void LeavingReturnsToTheMenu()
     {
         EnterMatch("FFA");
@@ -145,7 +145,7 @@ public class MatchTests : GameTest
         Assert.Equal("Connection to the room was lost, please try again", GameSettings.errorText);
     }
 
-    [Fact] // J23: an ad on start, then one on every third reklamBas, 2 s later
+    [Fact] // an ad on start, then one on every third reklamBas, 2 s later
     public void MatchAdsEveryThirdCall()
     {
         EnterMatch("FFA");

@@ -30,7 +30,7 @@ public class MenuTests : GameTest
         }
     }
 
-    [Theory] // J1: ad flags and version from the served files
+    [Theory] // ad flags and version from the served files
     [InlineData("0", "1", "v2.0", "_MaintMenu")]
     [InlineData("1", "0", "v2.0\n", "_Version")]
     public void StartUpCheckStoresAdFlagsAndChecksTheVersion(string menuAd, string deathAd, string version, string scene)
@@ -47,14 +47,14 @@ public class MenuTests : GameTest
         {
             Assert.StartsWith("New version available", Text("lbl_ConnectionText"));
             Assert.True(Find("oldVersion").activeSelf);
-            Object.FindObjectOfType<VersionControl>().act_UpdateGame(); // J2
+            Object.FindObjectOfType<VersionControl>().act_UpdateGame();
             Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=com.example.chaosstrike2", log.ToString());
         }
         else
             Assert.Contains("lbl_ConnectionText: Loading...", log.ToString());
     }
 
-    [Fact] // J1 without a connection
+    [Fact]
     public void StartUpCheckWithoutConnection()
     {
         IWebProxy proxy = WebRequest.DefaultWebProxy;
@@ -65,7 +65,7 @@ public class MenuTests : GameTest
         Assert.Equal("_Version", Application.loadedLevelName);
     }
 
-    [Theory] // J3: rating, rank thresholds, and kills written by the match under the same keys
+    [Theory] // rating, rank thresholds, and kills written by the match under the same keys
     [InlineData(49, 0, false, "1549", "Private")]
     [InlineData(50, 0, false, "1550", "Specialist")]
     [InlineData(1000, 0, false, "2500", "MVP")]
@@ -81,7 +81,7 @@ public class MenuTests : GameTest
         Assert.Equal(rank, EncryptedPlayerPrefs.GetString("rank"));
     }
 
-    [Fact] // J4
+    [Fact]
     public void NewPlayerNamesThemselvesInTheProfileWindow()
     {
         Start();
@@ -104,7 +104,7 @@ public class MenuTests : GameTest
         Assert.Equal("Medic", PlayerPrefs.GetString("PlayerName"));
     }
 
-    [Fact] // J5, J15
+    [Fact]
     public void MenuShowsServerMessageAndSubmitsRating()
     {
         Start();
@@ -117,7 +117,7 @@ public class MenuTests : GameTest
         Assert.True(Regex.Matches(log.ToString(), "Score submitted").Count > submitted);
     }
 
-    [Fact] // J6: counts from the server; a dropped connection hides the join button
+    [Fact] // counts from the server; a dropped connection hides the join button
     public void LobbyShowsServerCountsAndConnectionLoss()
     {
         PhotonStandInServer own = new PhotonStandInServer(0, www);
@@ -139,7 +139,7 @@ public class MenuTests : GameTest
         Assert.Equal(ServerHolds(s => s.rooms.Values.Sum(r => r.players.Count)).ToString(), Text("lbl_TotalPlayersRoom"));
     }
 
-    [Theory] // J7: the menu ad follows the stored flag
+    [Theory] // the menu ad follows the stored flag
     [InlineData("1", true)]
     [InlineData("0", false)]
     public void JoiningTheServerShowsLobbyAndAd(string menuAd, bool adShown)
@@ -155,7 +155,7 @@ public class MenuTests : GameTest
         Assert.True(Regex.Matches(log.ToString(), "no available").Count > refreshes);
     }
 
-    [Fact] // J8: fullest first, counts outside 1 to 20 left out, each button joins its own room
+    [Fact] // fullest first, counts outside 1 to 20 left out, each button joins its own room
     public void RoomListShowsRoomsFullestFirst()
     {
         SeedRoom("Lonely", 1, 8);
@@ -169,7 +169,7 @@ public class MenuTests : GameTest
         Assert.Equal("1", crowdedButton);
     }
 
-    [Fact] // J9
+    [Fact]
     public void CreateRoomUsesTheChosenSettings()
     {
         Start();
@@ -199,7 +199,7 @@ public class MenuTests : GameTest
         Assert.Equal(new object[] { "Forest", "TDM", 600f, 50 }, new[] { "MapName", "GameMode", "RoundDuration", "KillLimit" }.Select(k => room.props[k]));
     }
 
-    [Fact] // J10: a listed room is joined with its own settings, and the first player is seen
+    [Fact] // a listed room is joined with its own settings, and the first player is seen
     public void JoinListedRoomOfAnotherGame()
     {
         SecondGame("wait 2\ncall ConnectMenu.act_JoinServer 0\ncall ConnectMenu.act_CreateRoom\ninput lbl_RoomName Alpha\ncall ConnectMenu.act_CreateBattle\nwait 2");
@@ -216,7 +216,7 @@ public class MenuTests : GameTest
         Assert.EndsWith("Total Players: 2", Text("lbl_RoomDetails"));
     }
 
-    [Fact] // J11: a full room, a failed create, an unreachable server and no answer at all
+    [Fact] // a full room, a failed create, an unreachable server and no answer at all
     public void JoinAndConnectionErrorsBringTheMenuBack()
     {
         SeedRoom("Full", 1, 1);
@@ -246,7 +246,7 @@ public class MenuTests : GameTest
         Assert.Equal("Connection problem, pelase try again", GameSettings.errorText);
     }
 
-    [Theory] // J12: the room browser window; the kill limit and round duration follow the mode
+    [Theory] // the room browser window; the kill limit and round duration follow the mode
     [InlineData(0, "TDM", 600f, null)]
     [InlineData(1, "FFA", 900f, 50)]
     public void RoomBrowserWindowCreatesAndRemembersChoices(int modeClicks, string mode, float duration, object killLimit)
@@ -288,7 +288,7 @@ public class MenuTests : GameTest
         Assert.Contains(GUI.controls, c => c.text == "Create New Room");
     }
 
-    [Fact] // J13, J14
+    [Fact]
     public void MapIsSetUpWhenItLoads()
     {
         Start();
